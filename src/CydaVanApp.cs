@@ -54,7 +54,7 @@ namespace CydaVan.v3.Enterprise
         public static string DBName = "commdata.mdb";
         public static string FileStore = "filestore";
         public static string Templet = "templet";
-        public static string PathSeperator = @"\";
+        public static string PathSeperator = System.IO.Path.DirectorySeparatorChar.ToString();
         public static string AppName = "CydaVanV3Enterprise";
         public static int availableDay = 31;
         public static string RegisterId = "";
@@ -77,7 +77,15 @@ namespace CydaVan.v3.Enterprise
                 {
                     Process pHomePage = new Process();
                     pHomePage.StartInfo.FileName = "http://www.product-home.example";
-                    pHomePage.Start();
+                    try
+                    {
+                        pHomePage.Start();
+                    }
+                    catch (System.ComponentModel.Win32Exception)
+                    {
+                        // Mono opens no URL itself: the desktop's opener does.
+                        Process.Start("xdg-open", pHomePage.StartInfo.FileName);
+                    }
                     return;
                 }
             }
@@ -153,6 +161,8 @@ namespace CydaVan.v3.Enterprise
             string[] teamAccounts;
             string teamPass;
             string teamName;
+            if (!Utils.isRegExist(TeamConfigRegDir))
+                Utils.createSubReg(TeamConfigRegDir);
             BaseKey = Utils.getConfigValues(TeamConfigRegDir);
             teamAccounts = BaseKey.GetSubKeyNames();
             if (teamAccounts != null)
@@ -411,7 +421,10 @@ namespace CydaVan.v3.Enterprise
             RSA.FromXmlString(CydaVanApp.PublicKey);
             RSAPKCS1SignatureDeformatter RSADeformatter = new RSAPKCS1SignatureDeformatter(RSA);
             RSADeformatter.SetHashAlgorithm("MD5");
-            if ((RegisterId != null && RegisterId.Length == 16) && RSADeformatter.VerifySignature(byteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode)))
+            bool Verified = false;
+            try { Verified = RSADeformatter.VerifySignature(byteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode)); }
+            catch (Exception) { }
+            if ((RegisterId != null && RegisterId.Length == 16) && Verified)
             {
                 RegistryKey BaseKey = Utils.getConfigValues(ConfigRegDir);
                 try
