@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -44,6 +45,7 @@ static class App
         CydaVanApp.frmTrayIcon = new FrmTrayIcon();
         CydaVanApp.frmMain = new FrmMain();
         CydaVanApp.frmMain.Show();
+        CydaVanApp.doSwitch(null);
     }
 
     /// <summary>A new team, signed in.</summary>
@@ -63,11 +65,11 @@ static class App
     }
 
     /// <summary>A contact played by a second Messenger, on the team's list, with what reaches it.</summary>
-    public static Messenger Member(Team team, ArrayList heard)
+    public static Messenger Member(Team team, string mail, List<string> heard)
     {
         Messenger member = new Messenger();
         member.ConversationCreated += (s, e) => e.Conversation.MessageReceived += (c, m) => heard.Add(m.Text);
-        member.Connect(Mail(), "pw");
+        member.Connect(mail, "pw");
         member.AddContact(team.MSNId);
         return member;
     }
@@ -96,9 +98,14 @@ static class App
         return null;
     }
 
+    public static Control Find(Func<Control, bool> match)
+    {
+        return Find(CydaVanApp.frmMain, match);
+    }
+
     public static Control Find(string text)
     {
-        return Find(CydaVanApp.frmMain, c => c.Text == text);
+        return Find(c => c.Text == text);
     }
 
     public static string Log()
