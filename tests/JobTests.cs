@@ -80,7 +80,9 @@ public class JobTests : IDisposable
     {
         Team team = App.Online();
         Assert.True(CydaVanApp.OnlineTeams.Contains(team));
-        team.Offline();
+        Button allOffline = (Button)App.Find("Sign out all");
+        Assert.True(App.Wait(() => allOffline.Enabled));
+        allOffline.PerformClick();
         Assert.Equal(CydaVanApp.StateType.STATE_OFFLINE, team.State);
         Assert.False(team.Proxy.messenger.Connected);
 
