@@ -422,7 +422,10 @@ namespace CydaVan.v3.Enterprise
             RSAPKCS1SignatureDeformatter RSADeformatter = new RSAPKCS1SignatureDeformatter(RSA);
             RSADeformatter.SetHashAlgorithm("MD5");
             bool Verified = false;
-            try { Verified = RSADeformatter.VerifySignature(byteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode)); }
+            try
+            {
+                Verified = RSADeformatter.VerifySignature(byteConverter.GetBytes(RegisterId), Convert.FromBase64String(RegisterCode));
+            }
             catch (Exception) { }
             if ((RegisterId != null && RegisterId.Length == 16) && Verified)
             {
