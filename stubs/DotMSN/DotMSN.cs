@@ -281,11 +281,12 @@ namespace DotMSN
         public void Leave()
         {
             lock (Messenger.Network)
+            {
                 Owner.Conversations.Remove(this);
+                Peer.Owner.Conversations.Remove(Peer);
+            }
             Contact contact = new Contact(Peer.Owner.me, Owner.mail);
             Peer.Users.Clear();
-            lock (Messenger.Network)
-                Peer.Owner.Conversations.Remove(Peer);
             if (Peer.ContactLeave != null)
                 Peer.ContactLeave(Peer, new ContactEventArgs(contact));
         }
