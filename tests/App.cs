@@ -30,7 +30,7 @@ static class App
         Registry.CurrentUser.DeleteSubKeyTree(CydaVanApp.BaseRegDir, false);
         if (CydaVanApp.frmTrayIcon != null)
             CydaVanApp.frmTrayIcon.exitApp();
-        CydaVanApp.BaseDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        CydaVanApp.BaseDir = TempDir();
         CydaVanApp.ConfigRegDir = CydaVanApp.BaseRegDir + CydaVanApp.PathSeperator + "Setting";
         CydaVanApp.TeamConfigRegDir = CydaVanApp.BaseRegDir + CydaVanApp.PathSeperator + "TeamAccounts";
         CydaVanApp.Templet = Path.GetDirectoryName(Exe) + CydaVanApp.PathSeperator + "templet";
@@ -39,7 +39,6 @@ static class App
         CydaVanApp.OnlineTeams = new ArrayList();
         CydaVanApp.ConnectingTeams = new ArrayList();
         CydaVanApp.CurrentTeam = null;
-        Directory.CreateDirectory(CydaVanApp.BaseDir);
         Call("init");
         CydaVanApp.Server = GroupServer.getInstance();
         CydaVanApp.frmTrayIcon = new FrmTrayIcon();
@@ -57,6 +56,11 @@ static class App
         team.Online();
         Assert.True(Wait(() => team.State == CydaVanApp.StateType.STATE_ONLINE));
         return team;
+    }
+
+    public static string TempDir()
+    {
+        return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
     }
 
     public static string Mail()

@@ -30,7 +30,7 @@ public class JobTests : IDisposable
     [Fact]
     public void Job01_StartRebuildsTheSettingsAndStaysUp()
     {
-        string home = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        string home = App.TempDir();
         string keys = Path.Combine(home, ".mono/registry/CurrentUser/software");
         Process app = Run(home, "", Environment.GetEnvironmentVariable("PATH"));
         try
@@ -50,7 +50,7 @@ public class JobTests : IDisposable
     [Fact]
     public void Job02_HomePageGoesToTheOpenerAndEnds()
     {
-        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+        string dir = App.TempDir();
         File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\necho \"$1\" > \"" + dir + "/opened\"\n");
         Process.Start("chmod", "+x " + dir + "/xdg-open").WaitForExit();
         Process app = Run(dir, "HomePage", dir + ":" + Environment.GetEnvironmentVariable("PATH"));
