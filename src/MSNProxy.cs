@@ -24,7 +24,7 @@ namespace CydaVan.v3.Enterprise
 
         public MSNProxy(Team tTeam)
         {
-            taskQueue = new Queue();
+            taskQueue = Queue.Synchronized(new Queue());
             team = tTeam;
         }
 
@@ -72,8 +72,9 @@ namespace CydaVan.v3.Enterprise
         }
 
         /// <summary>
-        /// Connect loop. A live connection sets tryCount to 1, so the next failed connect raises it
-        /// to 2 and ends the loop. A fresh start gets exactly two connect attempts 2 seconds apart.
+        /// Connect loop. Only an attempt that does not connect is counted. A live connection sets
+        /// tryCount to 1, so the next failed connect raises it to 2 and ends the loop. A fresh start
+        /// gets up to two connect attempts 2 seconds apart. While connected, queued tasks are run.
         /// After the loop the team is always marked offline.
         /// </summary>
         private void ControlProxyServer()
@@ -86,6 +87,8 @@ namespace CydaVan.v3.Enterprise
                 if (messenger != null && messenger.Connected)
                 {
                     tryCount = 1;
+                    while (taskQueue.Count > 0)
+                        doTask((Task)taskQueue.Dequeue());
                 }
                 else if (TestMSNServer())
                 {
@@ -111,7 +114,8 @@ namespace CydaVan.v3.Enterprise
                         Utils.error(e.ToString());
                     }
                     // A thrown attempt is also counted, so two exceptions in a row end the loop.
-                    tryCount = tryCount + 1;
+                    if (!messenger.Connected)
+                        tryCount = tryCount + 1;
                 }
                 Thread.Sleep(2000);
             }
@@ -152,7 +156,7 @@ namespace CydaVan.v3.Enterprise
         }
 
         /// <summary>
-        /// Tasks are only queued here. Nothing shown takes them back off the queue.
+        /// Tasks are queued here. The connect loop takes them off the queue while connected.
         /// </summary>
         public void addTask(Task t)
         {

@@ -80,6 +80,12 @@ public class JobTests : IDisposable
     {
         Team team = App.Online();
         Assert.True(CydaVanApp.OnlineTeams.Contains(team));
+        new Messenger().Connect(team.MSNId, "secret");
+        Assert.Equal(CydaVanApp.StateType.STATE_OFFLINE, team.State);
+        Assert.True(App.Wait(() => team.State == CydaVanApp.StateType.STATE_ONLINE));
+        Thread.Sleep(2500);
+        Application.DoEvents();
+        Assert.Equal(CydaVanApp.StateType.STATE_ONLINE, team.State);
         Button allOffline = (Button)App.Find("Sign out all");
         Assert.True(App.Wait(() => allOffline.Enabled));
         allOffline.PerformClick();
@@ -212,6 +218,12 @@ public class JobTests : IDisposable
         member.RequestConversation(team.MSNId);
         Assert.Equal(new string[] { "Welcome to Team, " + mail + ".", "boss@example.com: meeting at ten" }, heard);
         Assert.Equal("1", team.getQueryStr("select sent from msg"));
+
+        string asked = App.Mail();
+        List<string> askedHeard = new List<string>();
+        App.Member(team, asked, askedHeard);
+        team.Proxy.addTask(new Task { Type = Task.TaskType.TASK_REQUEST_CONVERSATION, Parameter1 = asked });
+        Assert.True(App.Wait(() => askedHeard.Contains("Welcome to Team, " + asked + ".")));
     }
 
     [Fact]
