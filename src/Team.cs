@@ -97,7 +97,6 @@ namespace CydaVan.v3.Enterprise
                 Proxy.StopMSNProxyServer();                
             }
             catch (Exception) { }
-            Proxy =null;
             try
             {
                 // The connection is closed before the folder is deleted, because an open database
