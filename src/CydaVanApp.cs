@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Diagnostics;
-using System.Drawing.Printing;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
@@ -347,7 +346,6 @@ namespace CydaVan.v3.Enterprise
             {
                 Utils.MsgBox(null, ex.ToString());
             }
-            finally { }
             CydaVanApp.switchThread = null;
             if (frmMain != null)
             {
@@ -589,7 +587,7 @@ namespace CydaVan.v3.Enterprise
             {
                 if (((Team)Teams[i]).Id == tID)
                 {
-                    setCurrent(((Team)Teams[i]));
+                    setCurrent((Team)Teams[i]);
                     i = Teams.Count + 1;
                 }
             }
