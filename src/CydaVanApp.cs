@@ -601,12 +601,12 @@ namespace CydaVan.v3.Enterprise
         {
             if (Teams.Count < 10)
             {
-                Team currentTeam = new Team(name, email, password);
-                currentTeam.Setup();
-                currentTeam.newName(name);
-                currentTeam.newPassword(password);
-                CydaVanApp.Teams.Add(currentTeam);
-                frmMain.addTeamTree(currentTeam);
+                Team newTeam = new Team(name, email, password);
+                newTeam.Setup();
+                newTeam.newName(name);
+                newTeam.newPassword(password);
+                CydaVanApp.Teams.Add(newTeam);
+                frmMain.addTeamTree(newTeam);
             }
         }
         public static void AllOnline()
